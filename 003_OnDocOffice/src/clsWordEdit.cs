@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using Microsoft.Office.Interop.Word;
+using Model;
+
+namespace OnDocOffice
+{
+	/// <summary>
+	/// Generates a document from its template in Word itself instead of the Syncfusion library.
+	/// </summary>
+	public class clsWordEdit
+	{
+		public Application word;
+
+		public string connectstring { get; set; }
+
+		public string filename { get; set; }
+
+		public string dokumentid { get; set; }
+
+		public clsWordEdit(string connectstring, string filename, string dokumentid)
+		{
+			this.connectstring = connectstring;
+			this.filename = filename;
+			this.dokumentid = dokumentid;
+		}
+
+		/// <summary>
+		/// Writes the template to tempdir as dokumentid.extension, has Word fill the bookmarks (TMBeginn)
+		/// and form fields (FieldName) from DocValues and run DocMacros in order, saves, closes, and returns
+		/// the document as Base64.
+		/// </summary>
+		public string Generate_Word_in_Office(ref clsDocData docdata, ref clsdok dok, string vorlage, string connectionstring, string tempdir, string dokumentid, string type, string extension)
+		{
+			filename = Path.Combine(tempdir, dokumentid + "." + extension);
+			File.WriteAllBytes(filename, Convert.FromBase64String(vorlage));
+			word = new Application();
+			Document document = word.Documents.Open(filename);
+			foreach (clsDocValue docValue in docdata.DocValues)
+			{
+				if (docValue.TMBeginn != "" && document.Bookmarks.Exists(docValue.TMBeginn))
+				{
+					document.Bookmarks[docValue.TMBeginn].Range.Text = docValue.Value;
+				}
+				foreach (FormField formField in document.FormFields)
+				{
+					if (docValue.FieldName != "" && formField.Name == docValue.FieldName)
+					{
+						formField.Result = docValue.Value;
+					}
+				}
+			}
+			foreach (clsDocMacro macro in docdata.DocMacros)
+			{
+				word.Run(macro.Name);
+			}
+			document.Save();
+			document.Close();
+			word.Quit();
+			word = null;
+			return Convert.ToBase64String(File.ReadAllBytes(filename));
+		}
+	}
+}
