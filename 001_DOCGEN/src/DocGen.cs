@@ -108,6 +108,7 @@ namespace DOCGEN
       neudata.Unterschrift_Rechts = sb.unterschriftrechts.ToString();
       neudata.DocValues = sb.DocValues;
       neudata.As_Faksimile = sb.faksimile_unterschrfit.ToString();
+      neudata.Form_ohne_Unterschrift = sb.ohne_unterschrift;
       neudata.Barcode = sb.vertrag == 1;
       neudata.VorlageNr = sb.officevorlagenr.ToString();
       neudata.barcode_height = sb.barcode_height;

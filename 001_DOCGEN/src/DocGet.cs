@@ -96,8 +96,8 @@ namespace DOCGEN
     }
 
     /// <summary>
-    /// Same order and rules as test_filetype, but returns the one-letter codes "W", "X" or "P", or
-    /// "" if the data cannot be read.
+    /// Same order and rules as test_filetype, but returns the one-letter codes "D", "X" or "P" that
+    /// the library stores as doktype, or "" if the data cannot be read.
     /// </summary>
     public string Get_FileType(string b64)
     {
@@ -107,7 +107,7 @@ namespace DOCGEN
       {
         if (Is_WordDocument(ms))
         {
-          return "W";
+          return "D";
         }
         else if (Is_ExcelDocument(ms2))
         {
@@ -164,8 +164,7 @@ namespace DOCGEN
       DB db = new DB(connectionstring);
       clsdok ret = new clsdok("", "", "");
       ret = db.GetDocumentAsBase64(Docid);
-      // Only when the database gives no type is the content checked. This gives "W" and not "D"
-      // for Word, so such documents fall to the default branch of GetDocAsPDF.
+      // Only when the database gives no type is the content checked.
       if (ret.doktype == "")
       {
         ret.doktype = Get_FileType(ret.dokument);

@@ -44,7 +44,7 @@ class Session(NetworkStream stream, NpgsqlDataSource postgres)
         else if (type == 0x10)
         {
           EnvChange(1, "docgen", "master");
-          EnvChange(4, PacketSize.ToString(), PacketSize.ToString());
+          Token(0xE3, w => w.Write(new byte[] { 7, 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 }));
           byte[] name = Encoding.Unicode.GetBytes("DOCGEN SQL Server stand-in");
           Token(0xAD, w =>
           {

@@ -51,6 +51,7 @@ namespace DOCGEN.Generator
         {
             this.connectionstring = connectionstring;
             this.tempdir = tempdir;
+            Lic();
             resturi = RestUri;
             apikey = ApiKey;
         }
