@@ -14,7 +14,7 @@ namespace DOCGEN.Tests
     public void GenDocID_legt_Dokument_an_und_protokolliert()
     {
       MemoryTarget log = new MemoryTarget { Layout = "${message}" };
-      NLog.Config.SimpleConfigurator.ConfigureForTargetLogging(log, LogLevel.Info);
+      LogManager.Setup().LoadConfiguration(c => c.ForLogger(LogLevel.Info).WriteTo(log));
       string id = new DocGen(Conn).GenDocID(new clsDocData { UseEDOKA_Values = "TRUE", PartnerNr = "4712", Ersteller = "test" });
       Assert.Matches("^[A-Z]{6}[0-9]{16}$", id);
       Assert.Equal("4712", Sql("select partnernr from dokument where dokumentid = @p0", id).Rows[0][0]);

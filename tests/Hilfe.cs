@@ -101,6 +101,14 @@ namespace DOCGEN.Tests
       }
     }
 
+    public static string Zelle(string base64, string blatt, string adresse)
+    {
+      using (ClosedXML.Excel.XLWorkbook book = new ClosedXML.Excel.XLWorkbook(new MemoryStream(Convert.FromBase64String(base64))))
+      {
+        return book.Worksheet(blatt).Cell(adresse).GetFormattedString();
+      }
+    }
+
     /// <summary>
     /// The pictures in the paragraphs that hold the text.
     /// </summary>
