@@ -121,7 +121,6 @@ namespace Microsoft.Office.Interop.Word
 
     public string Result
     {
-      get { return formField.Text; }
       set { formField.Text = value; }
     }
   }

@@ -479,7 +479,7 @@ namespace Syncfusion.DocIO.DLS
     /// <summary>
     /// Legacy form fields: a field whose begin marker carries form-field data with a name.
     /// </summary>
-    public IEnumerable<WFormField> FormFields => items().SelectMany(e => e.Descendants<FormFieldData>()).Where(f => f.GetFirstChild<FormFieldName>() != null).Select(f => new WFormField(Document, (Run)f.Parent.Parent)).ToList();
+    public IEnumerable<WFormField> FormFields => items().SelectMany(e => e.Descendants<FormFieldData>()).Where(f => f.GetFirstChild<FormFieldName>() != null).Select(f => new WFormField((Run)f.Parent.Parent)).ToList();
 
     public IWParagraph AddParagraph()
     {
@@ -578,7 +578,6 @@ namespace Syncfusion.DocIO.DLS
 
     public string Text
     {
-      get { return Syncfusion.OpenXmlText.Text(Element); }
       set { Syncfusion.OpenXmlText.SetText(Element, value); }
     }
   }
@@ -653,7 +652,7 @@ namespace Syncfusion.DocIO.DLS
   {
     private readonly Run begin;
 
-    internal WFormField(WordDocument document, Run begin)
+    internal WFormField(Run begin)
     {
       this.begin = begin;
     }
@@ -665,14 +664,13 @@ namespace Syncfusion.DocIO.DLS
     /// </summary>
     public string Text
     {
-      get { return string.Concat(Result(begin, out Run separate).Select(Syncfusion.OpenXmlText.Text)); }
       set { SetResult(begin, value); }
     }
 
-    private static List<Run> Result(Run begin, out Run separate)
+    internal static void SetResult(Run begin, string value)
     {
       List<Run> result = new List<Run>();
-      separate = null;
+      Run separate = null;
       foreach (Run run in begin.ElementsAfter().OfType<Run>())
       {
         FieldChar mark = run.GetFirstChild<FieldChar>();
@@ -689,12 +687,6 @@ namespace Syncfusion.DocIO.DLS
           result.Add(run);
         }
       }
-      return result;
-    }
-
-    internal static void SetResult(Run begin, string value)
-    {
-      List<Run> result = Result(begin, out Run separate);
       if (separate == null)
       {
         return;

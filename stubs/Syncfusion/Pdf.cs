@@ -73,13 +73,8 @@ namespace Syncfusion.Pdf.Parsing
     /// </summary>
     public PdfLoadedDocument(byte[] data)
     {
-      using (UglyToad.PdfPig.PdfDocument document = UglyToad.PdfPig.PdfDocument.Open(data))
-      {
-        PageCount = document.NumberOfPages;
-      }
+      UglyToad.PdfPig.PdfDocument.Open(data).Dispose();
     }
-
-    public int PageCount { get; }
   }
 }
 

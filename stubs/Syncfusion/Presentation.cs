@@ -21,7 +21,7 @@ namespace Syncfusion.Presentation
 
   public interface IShapeBase
   {
-    string Text { get; set; }
+    string Text { set; }
   }
 
   public class Presentation : IPresentation
@@ -77,7 +77,6 @@ namespace Syncfusion.Presentation
 
     public string Text
     {
-      get { return OpenXmlText.Text(run); }
       set { OpenXmlText.SetText(run, value); }
     }
   }

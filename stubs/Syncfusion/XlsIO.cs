@@ -126,7 +126,6 @@ namespace Syncfusion.XlsIO
 
     public string Text
     {
-      get { return range.FirstCell().GetFormattedString(); }
       set { range.Value = value; }
     }
 
