@@ -24,6 +24,7 @@ while (true)
 
 class Session(NetworkStream stream, NpgsqlDataSource postgres)
 {
+  // Replies go out in packets of at most this size, below SqlClient's default of 8000.
   const int PacketSize = 4096;
   readonly MemoryStream reply = new MemoryStream();
 
@@ -43,6 +44,8 @@ class Session(NetworkStream stream, NpgsqlDataSource postgres)
         }
         else if (type == 0x10)
         {
+          // LOGIN7: the database, the default collation (SqlClient needs it for string
+          // parameters), then LOGINACK for TDS 7.4
           EnvChange(1, "docgen", "master");
           Token(0xE3, w => w.Write(new byte[] { 7, 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 }));
           byte[] name = Encoding.Unicode.GetBytes("DOCGEN SQL Server stand-in");
