@@ -26,11 +26,11 @@ namespace DOCGEN.Tests
     public void Generate_Doc_EDOKA_fuellt_Word_Vorlage_in_Office()
     {
       string tempdir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-      string id = Dokument("brief.docx", "DOCX", "docx", Werte);
+      string id = Dokument("brief.docx", "DOCX", "docx", Werte.Concat(new[] { Wert("Anfang", "Ende", "", "neuer Text"), Wert("", "", "$$Betrag", "100") }).ToArray());
       clsDocData d = new clsDocData();
       clsdok dok = new DocGenerator_from_EDOKA(Conn, tempdir, "", "").Generate_Doc_EDOKA(id, ref d, true);
       Assert.Equal("D", dok.doktype);
-      Assert.Equal(new[] { "Sehr geehrte Muster,", "A alter Text E", "Feld: neu" }, Absaetze(dok.dokument).Take(3));
+      Assert.Equal(new[] { "Sehr geehrte Muster,", "Aneuer TextE", "Feld: neu", "Betrag 100 fällig" }, Absaetze(dok.dokument).Take(4));
       Assert.Equal(dok.dokument, Convert.ToBase64String(File.ReadAllBytes(Path.Combine(tempdir, id + ".docx"))));
     }
 

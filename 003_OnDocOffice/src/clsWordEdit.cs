@@ -26,9 +26,12 @@ namespace OnDocOffice
 		}
 
 		/// <summary>
-		/// Writes the template to tempdir as dokumentid.extension, has Word fill the bookmarks (TMBeginn)
-		/// and form fields (FieldName) from DocValues and run DocMacros in order, saves, closes, and returns
-		/// the document as Base64.
+		/// Writes the template to tempdir as dokumentid.extension, has Word fill DocValues as
+		/// SyncFWord.Generate_Word does: a value with only TMBeginn fills that bookmark, one with TMBeginn
+		/// and TMEnd replaces what lies between the two bookmarks, a FieldName starting with "$$" is
+		/// replaced as case-sensitive, whole-word text in the whole document, and form fields (FieldName)
+		/// get their value. Then DocMacros run in order, and the document is saved, closed and returned
+		/// as Base64.
 		/// </summary>
 		public string Generate_Word_in_Office(ref clsDocData docdata, ref clsdok dok, string vorlage, string connectionstring, string tempdir, string dokumentid, string type, string extension)
 		{
@@ -38,9 +41,17 @@ namespace OnDocOffice
 			Document document = word.Documents.Open(filename);
 			foreach (clsDocValue docValue in docdata.DocValues)
 			{
-				if (docValue.TMBeginn != "" && document.Bookmarks.Exists(docValue.TMBeginn))
+				if (docValue.TMBeginn != "" && docValue.TMEnd == "" && document.Bookmarks.Exists(docValue.TMBeginn))
 				{
 					document.Bookmarks[docValue.TMBeginn].Range.Text = docValue.Value;
+				}
+				if (docValue.TMBeginn != "" && docValue.TMEnd != "" && document.Bookmarks.Exists(docValue.TMBeginn) && document.Bookmarks.Exists(docValue.TMEnd))
+				{
+					document.Range(document.Bookmarks[docValue.TMBeginn].Range.End, document.Bookmarks[docValue.TMEnd].Range.Start).Text = docValue.Value;
+				}
+				if (docValue.FieldName.StartsWith("$$", StringComparison.Ordinal))
+				{
+					document.Content.Find.Execute(FindText: docValue.FieldName, MatchCase: true, MatchWholeWord: true, ReplaceWith: docValue.Value, Replace: WdReplace.wdReplaceAll);
 				}
 				foreach (FormField formField in document.FormFields)
 				{
