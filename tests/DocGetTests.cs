@@ -61,11 +61,24 @@ namespace DOCGEN.Tests
     {
       string id = Gespeichert(Vorlage("brief.docx"), "D");
       Sql("insert into pdf_parameter (dokumentid, sort, funktion, officeelementtype, officeelementinhaltalt, officeelementinhaltneu, kopienummer, dokumentteil) values "
-        + "(@p0, 1, 1, 4, 'Sehr', 'Liebe', 0, 0), (@p0, 2, 2, 0, '', '0', 1, 1), (@p0, 3, 3, 4, 'Zweiter', 'Kopie', 2, 2)", id);
+        + "(@p0, 1, 1, 4, 'Sehr', 'Liebe', 0, 0), (@p0, 2, 2, 0, '', '0', 1, 1), (@p0, 3, 3, 4, 'Zweiter', 'Kopie', 2, 2), (@p0, 4, 3, 4, 'Liebe', 'Hallo', 1, 1)", id);
+      File.Delete("h:\\tssettings\\edoka\\test.pdf");
       string[] seiten = PdfText(get.GetDocAsFinalPDF(id).dokument).Split('\n');
       Assert.Equal(3, seiten.Length);
-      Assert.StartsWith("Liebe geehrte", seiten[1]);
+      Assert.StartsWith("Liebe geehrte", seiten[0]);
+      Assert.StartsWith("Hallo geehrte", seiten[1]);
       Assert.Equal("Kopie Teil", seiten[2]);
+      Assert.False(File.Exists("h:\\tssettings\\edoka\\test.pdf"));
+    }
+
+    [Fact]
+    public void GetDocAsFinalPDF_ohne_Teilung_wandelt_das_ganze_Dokument()
+    {
+      string id = Gespeichert(Vorlage("brief.docx"), "D");
+      Sql("insert into pdf_parameter (dokumentid, sort, funktion, officeelementtype, officeelementinhaltalt, officeelementinhaltneu, kopienummer, dokumentteil) values (@p0, 1, 1, 4, 'Sehr', 'Liebe', 0, 0)", id);
+      string pdf = PdfText(get.GetDocAsFinalPDF(id).dokument);
+      Assert.StartsWith("Liebe geehrte", pdf);
+      Assert.EndsWith("\nZweiter Teil", pdf);
     }
 
     [Fact]

@@ -57,6 +57,11 @@ namespace DOCGEN.Tests
           Assert.DoesNotContain("leer", text);
         }
       }
+      new SyncFPowerPoint().create_nativ("Kunde", "Schmid", "", "nativ.pptx", "nativ2.pptx");
+      using (ZipArchive zip = ZipFile.OpenRead("nativ2.pptx"))
+      {
+        Assert.Matches("name=\"Kunde\"><vt:lpwstr[^>]*>Schmid<", string.Concat(zip.Entries.Select(e => new StreamReader(e.Open()).ReadToEnd())));
+      }
     }
 
     [Fact]

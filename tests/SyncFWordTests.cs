@@ -46,6 +46,12 @@ namespace DOCGEN.Tests
         Assert.True(doc.MainDocumentPart.DocumentSettingsPart.Settings.GetFirstChild<DocumentProtection>().Enforcement);
         Assert.Equal("Sehr geehrte ", doc.MainDocumentPart.Document.Body.Descendants<DocumentFormat.OpenXml.Wordprocessing.BookmarkStart>().First(b => b.Name == "Geschuetzt").NextSibling().InnerText);
       }
+      d.DocMacros[0].Name = "Markieren";
+      using (WordprocessingDocument doc = Word(new SyncFWord("", "").Generate_Word(Vorlage("brief.docx"), d)))
+      {
+        DocumentFormat.OpenXml.Wordprocessing.BookmarkStart start = doc.MainDocumentPart.Document.Body.Descendants<DocumentFormat.OpenXml.Wordprocessing.BookmarkStart>().First(b => b.Name == "Geschuetzt");
+        Assert.Equal(start.Id.Value, start.NextSibling().NextSibling<DocumentFormat.OpenXml.Wordprocessing.BookmarkEnd>().Id.Value);
+      }
     }
 
     [Fact]

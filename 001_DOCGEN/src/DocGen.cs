@@ -125,9 +125,6 @@ namespace DOCGEN
       neudata.barcode_content = sb.barcode_content;
       neudata.barcode_text = sb.barcode_text;
       neu.dokument = sfword.Generate_Word(vorlage, neudata, sb.img_unterschriftlinks, sb.img_unterschrfitrechts, sb.img_faktura);
-      // After this call the instance has no database object, so GenDocID on the same instance
-      // would fail.
-      this.db = null;
       neu.doktype = "D";
       sfword = null;
       return neu.dokument;

@@ -147,7 +147,12 @@ namespace DOCGEN
             doc.extension = "pdf";
             return doc;
           case "X":
-            doc.dokument = Convert_Excel_To_PDF(doc.dokument.ToString());
+            string pdf = Convert_Excel_To_PDF(doc.dokument.ToString());
+            if (pdf == "")
+            {
+              return doc;
+            }
+            doc.dokument = pdf;
             doc.extension = "pdf";
             return doc;
           case "P":
@@ -174,7 +179,7 @@ namespace DOCGEN
     public string ConvertFileToBase64(string fileName)
     {
       string base64String = "";
-      using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
+      using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
       {
         BinaryReader binaryReader = new BinaryReader(fileStream);
         // Convert.ToInt32 limits the file to 2 GB; larger files throw here.
@@ -231,9 +236,10 @@ namespace DOCGEN
     {
       try
       {
-        // Any data that PdfLoadedDocument can parse counts as PDF; the loaded document is not
-        // kept.
+        // Any data that PdfLoadedDocument can parse counts as PDF; the loaded document is closed
+        // again.
         PdfLoadedDocument wordDocument = new PdfLoadedDocument(Helper.EncodeExtensions.DecodeBase642ByteArray(b64));
+        wordDocument.Close(true);
         return true;
       }
       catch
@@ -322,7 +328,11 @@ namespace DOCGEN
 
       if (!split)
       {
-        destinationdocument[0] = sourcedocument[0];
+        // Without a split row the document, with the replacements of the first pass, is converted
+        // as one piece.
+        MemoryStream ungeteilt = new MemoryStream();
+        ff.Save(ungeteilt, ff.ActualFormatType);
+        return Convert_Word_To_PDF(Convert.ToBase64String(ungeteilt.ToArray()), null, useseettings);
       }
       else
       {
@@ -331,7 +341,8 @@ namespace DOCGEN
 
         // A new slot is filled only when Kopienummer goes above the highest one seen so far. Rows
         // should come in ascending copy order. For example, copy numbers 1, 1, 2 fill slots 1 and
-        // 2 from each row's dokumentteil.
+        // 2 from each row's dokumentteil. Each copy is a clone of its part, so the replacements of
+        // one copy leave the others and slot 0 unchanged.
         int anzkopien = 0;
         foreach (DataRow dr in pdfparameters.Rows)
         {
@@ -339,7 +350,7 @@ namespace DOCGEN
           {
             anzkopien = Convert.ToInt32(dr["Kopienummer"]);
             destinationdocument[anzkopien] = new WordDocument();
-            destinationdocument[anzkopien] = sourcedocument[Convert.ToInt32(dr["dokumentteil"]) - 1];
+            destinationdocument[anzkopien] = sourcedocument[Convert.ToInt32(dr["dokumentteil"]) - 1].Clone();
           }
         }
 
@@ -395,7 +406,6 @@ namespace DOCGEN
             PdfDocument.Merge(resultPdfDocument, pStream);
             MemoryStream ms = new MemoryStream();
             resultPdfDocument.Save(ms);
-            resultPdfDocument.Save(@"h:\tssettings\edoka\test.pdf");
             return Convert.ToBase64String(ms.ToArray());
           }
         }

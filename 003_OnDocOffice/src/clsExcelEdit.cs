@@ -37,9 +37,10 @@ namespace OnDocOffice
 
 		public void Edit_Document()
 		{
-			// The returned success flag is ignored, so if Excel cannot start, excel stays null and
-			// the Open call throws.
-			Start_Application();
+			if (!Start_Application())
+			{
+				throw new InvalidOperationException("Excel konnte nicht gestartet werden.");
+			}
 			// Each Type.Missing leaves that Open argument at its Excel default; only the path is
 			// supplied.
 			workBook = excel.Workbooks.Open(filename, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);

@@ -248,6 +248,14 @@ namespace Syncfusion.DocIO.DLS
       }
     }
 
+    public WordDocument Clone()
+    {
+      MemoryStream stream = new MemoryStream();
+      Save(stream, FormatType.Automatic);
+      stream.Position = 0;
+      return new WordDocument(stream, FormatType.Automatic);
+    }
+
     /// <summary>
     /// Empties the document; it has no sections afterwards.
     /// </summary>
@@ -748,10 +756,25 @@ namespace Syncfusion.DocIO.DLS
     }
 
     /// <summary>
-    /// Each addition writes a drawing of its own, with the image in the part that holds container.
+    /// A copy that has no owner yet.
+    /// </summary>
+    public Entity Clone()
+    {
+      WPicture clone = (WPicture)MemberwiseClone();
+      clone.Element = null;
+      return clone;
+    }
+
+    /// <summary>
+    /// A picture has one owner: the first addition writes its drawing, with the image in the part
+    /// that holds container, and a second addition throws, as any element already in the tree does.
     /// </summary>
     internal override OpenXmlElement ElementFor(OpenXmlElement container)
     {
+      if (Element != null)
+      {
+        throw new InvalidOperationException("The picture already has an owner.");
+      }
       OpenXmlPartRootElement root = container as OpenXmlPartRootElement ?? container.Ancestors<OpenXmlPartRootElement>().FirstOrDefault();
       OpenXmlPart part = root?.OpenXmlPart ?? Document.Package.MainDocumentPart;
       ImagePart image = part is HeaderPart header ? header.AddImagePart(ImagePartType.Png) : part is FooterPart footer ? footer.AddImagePart(ImagePartType.Png) : ((MainDocumentPart)part).AddImagePart(ImagePartType.Png);
@@ -763,7 +786,7 @@ namespace Syncfusion.DocIO.DLS
         ? string.Format("<wp:inline><wp:extent {0}/>{1}</wp:inline>", extent, graphic)
         : string.Format("<wp:anchor simplePos=\"0\" relativeHeight=\"{0}\" behindDoc=\"0\" locked=\"0\" layoutInCell=\"1\" allowOverlap=\"1\"><wp:simplePos x=\"0\" y=\"0\"/><wp:positionH relativeFrom=\"{1}\"><wp:posOffset>{2}</wp:posOffset></wp:positionH><wp:positionV relativeFrom=\"{3}\"><wp:posOffset>{4}</wp:posOffset></wp:positionV><wp:extent {5}/><wp:wrapSquare wrapText=\"{6}\"/>{7}</wp:anchor>",
           id, HorizontalOrigin.ToString().ToLower(), (long)(HorizontalPosition * 12700), VerticalOrigin.ToString().ToLower(), (long)(VerticalPosition * 12700), extent, TextWrappingType.ToString().ToLower(), graphic);
-      return new Run(new Drawing("<w:drawing xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" xmlns:wp=\"http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing\" xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:pic=\"http://schemas.openxmlformats.org/drawingml/2006/picture\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\">" + drawing + "</w:drawing>"));
+      return Element = new Run(new Drawing("<w:drawing xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" xmlns:wp=\"http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing\" xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:pic=\"http://schemas.openxmlformats.org/drawingml/2006/picture\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\">" + drawing + "</w:drawing>"));
     }
   }
 

@@ -68,12 +68,19 @@ namespace Syncfusion.Pdf.Parsing
 {
   public class PdfLoadedDocument
   {
+    private readonly UglyToad.PdfPig.PdfDocument document;
+
     /// <summary>
     /// Throws for data that is not a PDF.
     /// </summary>
     public PdfLoadedDocument(byte[] data)
     {
-      UglyToad.PdfPig.PdfDocument.Open(data).Dispose();
+      document = UglyToad.PdfPig.PdfDocument.Open(data);
+    }
+
+    public void Close(bool completely)
+    {
+      document.Dispose();
     }
   }
 }

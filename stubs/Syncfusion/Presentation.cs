@@ -12,14 +12,15 @@ namespace Syncfusion.Presentation
     CustomDocumentProperties CustomDocumentProperties { get; }
     ITextSelection[] FindAll(string given, bool caseSensitive, bool wholeWord);
     void Save(string path);
+    void Close();
   }
 
   public interface ITextSelection
   {
-    IShapeBase GetAsOneTextPart();
+    ITextPart GetAsOneTextPart();
   }
 
-  public interface IShapeBase
+  public interface ITextPart
   {
     string Text { set; }
   }
@@ -59,9 +60,14 @@ namespace Syncfusion.Presentation
         document.Clone(stream, true).Dispose();
       }
     }
+
+    public void Close()
+    {
+      document.Dispose();
+    }
   }
 
-  internal class TextPart : ITextSelection, IShapeBase
+  internal class TextPart : ITextSelection, ITextPart
   {
     private readonly OpenXmlElement run;
 
@@ -70,7 +76,7 @@ namespace Syncfusion.Presentation
       this.run = run;
     }
 
-    public IShapeBase GetAsOneTextPart()
+    public ITextPart GetAsOneTextPart()
     {
       return this;
     }
@@ -90,13 +96,22 @@ namespace Syncfusion.Presentation
       this.package = package;
     }
 
+    /// <summary>
+    /// Throws when a property of that name exists.
+    /// </summary>
     public CustomDocumentProperty Add(string name)
     {
-      if (Syncfusion.CustomProperties.Get(package, name) == null)
+      if (Syncfusion.CustomProperties.Get(package, name) != null)
       {
-        Syncfusion.CustomProperties.Set(package, name, "");
+        throw new System.ArgumentException("Property exists: " + name);
       }
+      Syncfusion.CustomProperties.Set(package, name, "");
       return this[name];
+    }
+
+    public void Remove(string name)
+    {
+      Syncfusion.CustomProperties.Remove(package, name);
     }
 
     public CustomDocumentProperty this[string name] => new CustomDocumentProperty(package, name);

@@ -20,7 +20,8 @@ namespace DOCGEN.Klassen
       FileStream inputStream = new FileStream(originalfile, FileMode.Open, FileAccess.Read);
       FileStream outputStream = new FileStream(destfile, FileMode.Create);
       //Instance for workbook
-      IWorkbook workbook = new ExcelEngine().Excel.Workbooks.Open(inputStream);
+      ExcelEngine excelEngine = new ExcelEngine();
+      IWorkbook workbook = excelEngine.Excel.Workbooks.Open(inputStream);
       //If the Custom document  property already exist directly assigning the property value 
 
       try
@@ -42,6 +43,7 @@ namespace DOCGEN.Klassen
       workbook.SaveAs(outputStream);
       workbook.Close();
       workbook = null;
+      excelEngine.Dispose();
       //Close the document stream
       inputStream.Close();
       inputStream.Dispose();

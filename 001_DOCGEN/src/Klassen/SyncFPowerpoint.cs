@@ -23,6 +23,9 @@ namespace DOCGEN.Klassen
       }
       catch
       {
+        // Add throws when the property already exists. It is then removed and added again, so the
+        // new value wins.
+        presentation.CustomDocumentProperties.Remove(property);
         presentation.CustomDocumentProperties.Add(property);
         presentation.CustomDocumentProperties[property].Value = value;
       }
@@ -34,14 +37,15 @@ namespace DOCGEN.Klassen
         // errors are ignored so the file is still saved.
         foreach (ITextSelection textSelection in presentation.FindAll("{" + property + "}", false, false))
         {
-          IShapeBase shape = textSelection.GetAsOneTextPart();
-          shape.Text = value;
+          ITextPart textPart = textSelection.GetAsOneTextPart();
+          textPart.Text = value;
         }
       }
       catch { }
       inputStream.Close();
       inputStream.Dispose();
       presentation.Save(destfile);
+      presentation.Close();
       return true;
     }
   }

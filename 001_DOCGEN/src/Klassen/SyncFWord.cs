@@ -262,8 +262,8 @@ namespace DOCGEN.Klassen
                                 {
                                     MemoryStream imageStream = new MemoryStream(Helper.EncodeExtensions.DecodeBase642ByteArray(signatureRight));
                                     Image image = Image.FromStream(imageStream);
-                                    imageStream.Dispose();
                                     paragraph.AppendPicture(image);
+                                    imageStream.Dispose();
                                     image.Dispose();
                                 }
                             }
@@ -383,7 +383,7 @@ namespace DOCGEN.Klassen
                 {
                     // Macros run in list order, so a protect macro listed earlier sends later
                     // bookmark macros to the else branch. That branch lifts protection, adds the
-                    // bookmark and protects again. This branch inserts only a start marker.
+                    // bookmark and protects again. This branch adds the same bookmark.
                     if (document.ProtectionType == ProtectionType.NoProtection)
                     {
                         // Needs at least one section whose body has at least one paragraph;
@@ -391,6 +391,7 @@ namespace DOCGEN.Klassen
                         WParagraph firstParagraph = document.Sections[0].Paragraphs[0];
                         BookmarkStart bookmarkStart = new BookmarkStart(document, macro.BookMark);
                         firstParagraph.Items.Insert(0, bookmarkStart);
+                        firstParagraph.Items.Insert(Math.Min(2, firstParagraph.Items.Count), new BookmarkEnd(document, macro.BookMark));
                     }
                     else
                     {
@@ -401,9 +402,9 @@ namespace DOCGEN.Klassen
                         firstParagraph.Items.Insert(0, bookmarkStart);
                         // The start marker now sits at index 0, so index 2 puts the end marker
                         // after the item that used to be first, and the bookmark wraps exactly
-                        // that one item. If the first paragraph was empty it holds only one item,
-                        // and Insert(2, …) throws.
-                        firstParagraph.Items.Insert(2, bookmarkEnd);
+                        // that one item. If the first paragraph was empty it holds only the start
+                        // marker, and the end marker follows it directly.
+                        firstParagraph.Items.Insert(Math.Min(2, firstParagraph.Items.Count), bookmarkEnd);
                         document.Protect(ProtectionType.AllowOnlyFormFields, "PROTECTION_PASSWORD");
                     }
                 }
@@ -537,6 +538,7 @@ namespace DOCGEN.Klassen
             Image image = Image.FromStream(new MemoryStream(Convert.FromBase64String(ppfakturaimage)));
             IWParagraph paragraph = new WParagraph(document);
             paragraph.AppendPicture(image);
+            image.Dispose();
             navigator.InsertParagraph(paragraph);
         }
 
@@ -595,28 +597,31 @@ namespace DOCGEN.Klassen
                     picture.VerticalPosition = (float)docData.barcode_top;
                     picture.HorizontalPosition = (float)docData.barcode_left;
                 }
-                WPicture firstPagePicture = picture;
+                // A picture has one owner, so each place gets a clone of its own.
+                WPicture firstPagePicture = (WPicture)picture.Clone();
                 section.HeadersFooters.Footer.AddParagraph().ChildEntities.Add(picture);
                 section.HeadersFooters.FirstPageFooter.AddParagraph().ChildEntities.Add(firstPagePicture);
                 if (section.HeadersFooters.FirstPageFooter.Paragraphs.Count < 1)
                 {
                     section.HeadersFooters.FirstPageFooter.AddParagraph();
-                    section.HeadersFooters.FirstPageFooter.Paragraphs[0].ChildEntities.Add(picture);
+                    section.HeadersFooters.FirstPageFooter.Paragraphs[0].ChildEntities.Add(picture.Clone());
                 }
                 IWParagraph lastParagraph = section.Body.LastParagraph;
                 if (lastParagraph != null)
                 {
-                    lastParagraph.ChildEntities.Add(picture);
+                    lastParagraph.ChildEntities.Add(picture.Clone());
                 }
             }
         }
 
         public void insert_Logo(WordDocument document, Model.clsDocData docData)
         {
-            // The logo goes only into the header of the first section.
+            // The logo goes only into the header of the first section. Its file is the appSettings
+            // value "Logo", else the path below.
             IWParagraph paragraph = document.Sections[0].HeadersFooters.Header.AddParagraph();
-            Image logo = Image.FromFile("E:\\Software-Projekte\\OnDoc\\Images\\quavarel_logo_4c_u.jpg");
+            Image logo = Image.FromFile(System.Configuration.ConfigurationManager.AppSettings["Logo"] ?? "E:\\Software-Projekte\\OnDoc\\Images\\quavarel_logo_4c_u.jpg");
             paragraph.AppendPicture(logo);
+            logo.Dispose();
         }
 
         public string DocToPDF(string dokument)
@@ -637,6 +642,9 @@ namespace DOCGEN.Klassen
                 sectionStream.Close();
                 remainderStream.Close();
                 sectionIndex++;
+                // T1 and T2 hold one section and the rest, and the document is closed by now, so
+                // the loop ends after the first section.
+                break;
             }
             return "";
         }
@@ -665,6 +673,9 @@ namespace DOCGEN.Klassen
                 sectionStream.Close();
                 remainderStream.Close();
                 sectionIndex++;
+                // T1 and T2 hold one section and the rest, and the document is closed by now, so
+                // the loop ends after the first section.
+                break;
             }
         }
 
