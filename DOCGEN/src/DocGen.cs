@@ -118,7 +118,7 @@ namespace DOCGEN
       neudata.barcode_horizontal = sb.barcode_horizontal;
       neudata.barcode_font = sb.barcode_font;
       // Convert.ToInt32 throws if barcode_fontsize holds text that is not a whole number.
-      neudata.barcode_fontsize = (int)Convert.ToInt32(sb.barcode_fontsize);
+      neudata.barcode_fontsize = Convert.ToInt32(sb.barcode_fontsize);
       neudata.barcode_textposition = sb.barcode_textposition;
       neudata.barcode_zusatz = sb.barcode_zusatz;
       neudata.barcode_type = sb.barcode_type;

@@ -571,10 +571,10 @@ namespace DOCGEN.Klassen
             {
                 WPicture picture = new WPicture(document);
                 picture.LoadImage(barcodeImage);
-                picture.Height = (float)docData.barcode_height;
-                picture.Width = (float)docData.barcode_width;
-                picture.VerticalPosition = (float)docData.barcode_left;
-                picture.HorizontalPosition = (float)docData.barcode_top;
+                picture.Height = docData.barcode_height;
+                picture.Width = docData.barcode_width;
+                picture.VerticalPosition = docData.barcode_left;
+                picture.HorizontalPosition = docData.barcode_top;
                 picture.HorizontalOrigin = HorizontalOrigin.Page;
                 picture.VerticalOrigin = VerticalOrigin.Page;
                 picture.TextWrappingStyle = TextWrappingStyle.Square;
@@ -584,18 +584,18 @@ namespace DOCGEN.Klassen
                 if (docData.barcode_horizontal == 0)
                 {
                     picture.Rotation = 270f;
-                    picture.Height = (float)docData.barcode_height;
-                    picture.Width = (float)docData.barcode_width;
-                    picture.VerticalPosition = (float)docData.barcode_top;
-                    picture.HorizontalPosition = (float)docData.barcode_left;
+                    picture.Height = docData.barcode_height;
+                    picture.Width = docData.barcode_width;
+                    picture.VerticalPosition = docData.barcode_top;
+                    picture.HorizontalPosition = docData.barcode_left;
                 }
                 else
                 {
                     picture.Rotation = 0f;
-                    picture.Height = (float)docData.barcode_height;
-                    picture.Width = (float)docData.barcode_width;
-                    picture.VerticalPosition = (float)docData.barcode_top;
-                    picture.HorizontalPosition = (float)docData.barcode_left;
+                    picture.Height = docData.barcode_height;
+                    picture.Width = docData.barcode_width;
+                    picture.VerticalPosition = docData.barcode_top;
+                    picture.HorizontalPosition = docData.barcode_left;
                 }
                 // A picture has one owner, so each place gets a clone of its own.
                 WPicture firstPagePicture = (WPicture)picture.Clone();
