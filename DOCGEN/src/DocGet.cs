@@ -167,8 +167,7 @@ namespace DOCGEN
     public clsdok GetDoc(string Docid)
     {
       DB db = new DB(connectionstring);
-      clsdok ret = new clsdok("", "", "");
-      ret = db.GetDocumentAsBase64(Docid);
+      clsdok ret = db.GetDocumentAsBase64(Docid);
       // Only when the database gives no type is the content checked.
       if (ret.doktype == "")
       {
@@ -218,9 +217,9 @@ namespace DOCGEN
       IApplication application = excelEngine.Excel;
       try
       {
-        IWorkbook workbook2 = application.Workbooks.Open(stream);
+        IWorkbook workbook = application.Workbooks.Open(stream);
 
-        workbook2.Version.ToString();
+        workbook.Version.ToString();
         return true;
       }
       catch { return false; }
@@ -238,17 +237,13 @@ namespace DOCGEN
       {
         // Any data that PdfLoadedDocument can parse counts as PDF; the loaded document is closed
         // again.
-        PdfLoadedDocument wordDocument = new PdfLoadedDocument(Helper.EncodeExtensions.DecodeBase642ByteArray(b64));
-        wordDocument.Close(true);
+        PdfLoadedDocument pdfDocument = new PdfLoadedDocument(Helper.EncodeExtensions.DecodeBase642ByteArray(b64));
+        pdfDocument.Close(true);
         return true;
       }
       catch
       {
         return false;
-      }
-
-      finally
-      {
       }
     }
     /// <summary>
@@ -259,8 +254,7 @@ namespace DOCGEN
     /// </summary>
     public string Convert_Word_To_PDF(string document, DataTable pdfparameters = null, bool useseettings = false)
     {
-      WordDocument ff;
-      ff = new WordDocument(new MemoryStream(System.Convert.FromBase64String(document)), FormatType.Automatic);
+      WordDocument ff = new WordDocument(new MemoryStream(System.Convert.FromBase64String(document)), FormatType.Automatic);
       if (pdfparameters == null)
       {
         using (DocToPDFConverter converter = new DocToPDFConverter())
@@ -349,7 +343,6 @@ namespace DOCGEN
           if (Convert.ToInt32(dr["Kopienummer"]) > anzkopien)
           {
             anzkopien = Convert.ToInt32(dr["Kopienummer"]);
-            destinationdocument[anzkopien] = new WordDocument();
             destinationdocument[anzkopien] = sourcedocument[Convert.ToInt32(dr["dokumentteil"]) - 1].Clone();
           }
         }
@@ -363,7 +356,7 @@ namespace DOCGEN
             {
               case "2":
                 // Text im Feld
-                ff = (destinationdocument[Convert.ToInt32(dr["Kopienummer"])]);
+                ff = destinationdocument[Convert.ToInt32(dr["Kopienummer"])];
                 syncfusionword.Replace_Fieldtext(ref ff, dr["OfficeElement"].ToString(), dr["OfficeElementInhaltNeu"].ToString());
                 // Fields are updated after every replacement so the PDF shows the new text.
                 ff.UpdateDocumentFields();
@@ -390,9 +383,7 @@ namespace DOCGEN
           {
             using (DocToPDFConverter converter = new DocToPDFConverter())
             {
-              ff = destinationdocument[i];
               converter.Settings.EmbedFonts = true;
-              primaryDocument[i] = new PdfDocument();
               primaryDocument[i] = converter.ConvertToPDF(destinationdocument[i]);
             }
           }
@@ -402,12 +393,10 @@ namespace DOCGEN
             pStream[i] = new MemoryStream();
             primaryDocument[i].Save(pStream[i]);
           }
-          {
-            PdfDocument.Merge(resultPdfDocument, pStream);
-            MemoryStream ms = new MemoryStream();
-            resultPdfDocument.Save(ms);
-            return Convert.ToBase64String(ms.ToArray());
-          }
+          PdfDocument.Merge(resultPdfDocument, pStream);
+          MemoryStream ms = new MemoryStream();
+          resultPdfDocument.Save(ms);
+          return Convert.ToBase64String(ms.ToArray());
         }
       }
       return "";
@@ -424,15 +413,13 @@ namespace DOCGEN
           IApplication application = excelEngine.Excel;
           application.DefaultVersion = ExcelVersion.Xlsx;
           MemoryStream excelStream = new MemoryStream(Convert.FromBase64String(document));
-          IWorkbook workbook2 = application.Workbooks.Open(excelStream);
-          ExcelToPdfConverter excelToPdfConverter = new ExcelToPdfConverter(workbook2);
+          IWorkbook workbook = application.Workbooks.Open(excelStream);
+          ExcelToPdfConverter excelToPdfConverter = new ExcelToPdfConverter(workbook);
           ExcelToPdfConverterSettings settings = new ExcelToPdfConverterSettings();
 
           //Convert Excel.
           settings.EmbedFonts = true;
-          PdfDocument pdfDocument = new PdfDocument();
-
-          pdfDocument = excelToPdfConverter.Convert(settings);
+          PdfDocument pdfDocument = excelToPdfConverter.Convert(settings);
           MemoryStream ms = new MemoryStream();
           pdfDocument.Save(ms);
           return Convert.ToBase64String(ms.ToArray());

@@ -47,7 +47,7 @@ namespace OnDocOffice
 			excel.Visible = true;
 			// The workbook was just opened, so this check returns false here; the result is not
 			// used.
-			bool editMode = IsDocumentClosed(excel, workBook);
+			IsDocumentClosed(excel, workBook);
 			workBook = null;
 			excel = null;
 		}

@@ -70,20 +70,16 @@ namespace DOCGEN.Generator
         public Model.clsdok Generate_Doc_EDOKA(string dokumentid, ref clsDocData docdata, bool useoffice = false)
         {
             Database.DB db = new Database.DB(this.connectionstring);
-            System.Data.DataTable dokuments;
-            System.Data.DataTable doktype;
-            string typef = "";
-            string ext = "";
-            dokuments = db.Get_Vorlage_By_DokumentID(dokumentid, useoffice, "");
+            System.Data.DataTable dokuments = db.Get_Vorlage_By_DokumentID(dokumentid, useoffice, "");
             // Clears the tables filled by the template lookup so the application-type query starts
             // from an empty data set on the same DB object.
             db.dsdaten.Tables.Clear();
             // Only the first template row is used; an empty result throws on Rows[0] before any
             // generation starts. The "nr" column must hold an integer string or Convert.ToInt32
             // throws.
-            doktype = db.Get_ApplicationType_from_Vorlage(System.Convert.ToInt32(dokuments.Rows[0]["nr"].ToString()));
-            typef = doktype.Rows[0][0].ToString();
-            ext= doktype.Rows[0][1].ToString();
+            System.Data.DataTable doktype = db.Get_ApplicationType_from_Vorlage(System.Convert.ToInt32(dokuments.Rows[0]["nr"].ToString()));
+            string typef = doktype.Rows[0][0].ToString();
+            string ext = doktype.Rows[0][1].ToString();
 
             // Matching is case-insensitive because typef is upper-cased; the branch chosen sets
             // doktype to D for Word, X for Excel and leaves it empty for pass-through.

@@ -104,13 +104,10 @@ namespace DOCGEN.Klassen
 
       foreach (DataRow dr in dt.Rows)
       {
-        int zeilenindex = 0;
-        int spaltenindex = 0;
-        zeilenindex = Convert.ToInt32(dr["rowindex"]);
-        spaltenindex = Convert.ToInt32(dr["columnindex"]);
+        int zeilenindex = Convert.ToInt32(dr["rowindex"]);
+        int spaltenindex = Convert.ToInt32(dr["columnindex"]);
 
-        string Testvalue = workbook.Worksheets[Convert.ToInt32(dr["sheets"])].Range[zeilenindex,spaltenindex] .Value.ToString();
-        dr["value"] = Testvalue;
+        dr["value"] = workbook.Worksheets[Convert.ToInt32(dr["sheets"])].Range[zeilenindex, spaltenindex].Value.ToString();
       }
 
       workbook.Close();
