@@ -43,15 +43,12 @@ namespace DOCGEN
     public DocGen(string Connectionstring)
     {
       this.connectionstring = Connectionstring;
-      // Assigns the field to itself; DocData keeps the empty instance created by its initializer.
-      this.DocData = DocData;
       this.db.connectionstring = this.connectionstring;
       Lic();
     }
     public DocGen(string Connectionstring, string RestURI, string ApiKey)
     {
       this.connectionstring = Connectionstring;
-      this.DocData = DocData;
       this.db.connectionstring = this.connectionstring;
       Lic();
 
