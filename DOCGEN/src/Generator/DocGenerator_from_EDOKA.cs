@@ -62,11 +62,11 @@ namespace DOCGEN.Generator
 
         #region public
         /// <summary>
-        /// '''generates a new edocument for the given documentid , output is a path to the generated document
-        /// ''' </summary>
-        /// ''' <param name="dokumentID"></param>
-        /// ''' <param name="useoffice"> if set true, generation will use office and not a syncfusion Word</param>
-        /// ''' <returns>returns a clsdok Object , wth path to the generated file, name of the generated file, and the document type as X,D,P,C</returns>
+        /// generates a new edocument for the given documentid , output is a path to the generated document
+        /// </summary>
+        /// <param name="dokumentid"></param>
+        /// <param name="useoffice"> if set true, generation will use office and not a syncfusion Word</param>
+        /// <returns>returns a clsdok Object , wth path to the generated file, name of the generated file, and the document type as X,D,P,C</returns>
         public Model.clsdok Generate_Doc_EDOKA(string dokumentid, ref clsDocData docdata, bool useoffice = false)
         {
             Database.DB db = new Database.DB(this.connectionstring);
@@ -171,10 +171,10 @@ namespace DOCGEN.Generator
 
 
         /// <summary>
-        ///'''Gets the Value for a given documentid via database and stored procedure
-        ///''' </summary>
-        ///''' <param name="dokumentid"></param>
-        ///''' <remarks></remarks>
+        /// Gets the Value for a given documentid via database and stored procedure
+        /// </summary>
+        /// <param name="dokumentid"></param>
+        /// <remarks></remarks>
         public void generate_docdata(string dokumentid , ref clsDocData docdata)
         {
 
